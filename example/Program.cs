@@ -1,6 +1,8 @@
 // The start: plays the host's part (the game and the plugin loader) around the plugin.
 using System;
 using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
 using ItemReroll;
 using RoR2;
 using UnityEngine.Networking;
@@ -20,6 +22,14 @@ for (int i = 0; i < items.Length - 1; i++)
 for (int i = 0; i < equipment.Length; i++)
     Run.instance.availableEquipment.Add((EquipmentIndex)i);
 
+// --stack N plays the companion plugin with its config's StackSize set to N.
+if (args.Length > 1 && args[0] == "--stack")
+{
+    var companion = new BaseUnityPlugin();
+    companion.Config.Bind("General", "StackSize", int.Parse(args[1]));
+    Chainloader.PluginInfos["JaldaZo.ThousandItems"] = new PluginInfo { Instance = companion };
+    args = args[2..];
+}
 new ItemRerollPlugin().Awake();
 
 var body = new CharacterBody { inventory = new Inventory() };

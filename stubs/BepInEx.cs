@@ -40,6 +40,13 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<(string, string), object> entries = new();
 
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue)
+        {
+            if (!entries.TryGetValue((section, key), out var entry))
+                entries[(section, key)] = entry = new ConfigEntry<T> { Value = defaultValue };
+            return (ConfigEntry<T>)entry;
+        }
+
         public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
         {
             entries.TryGetValue((section, key), out var found);

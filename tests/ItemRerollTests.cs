@@ -1,3 +1,4 @@
+using BepInEx;
 using BepInEx.Bootstrap;
 using RoR2;
 using UnityEngine.Networking;
@@ -37,6 +38,13 @@ namespace ItemReroll.Tests
             return controller.pickup.pickupIndex.value;
         }
 
+        private static void PlayCompanion(int stackSize)
+        {
+            var companion = new BaseUnityPlugin();
+            companion.Config.Bind("General", "StackSize", stackSize);
+            Chainloader.PluginInfos["JaldaZo.ThousandItems"] = new PluginInfo { Instance = companion };
+        }
+
         [Fact]
         public void ItemIsRerolledToTheOnlyOtherAllowedItem()
         {
@@ -66,6 +74,24 @@ namespace ItemReroll.Tests
             Run.instance = null;
             Assert.Equal(7, Grant(7));
             Assert.Equal(2, body.inventory.itemStacks[(ItemIndex)0]);
+        }
+
+        [Fact]
+        public void StackSizeGivesBonusCopiesOfItemsOnly()
+        {
+            PlayCompanion(4);
+            Grant(0);
+            Grant(7);
+            Assert.Equal(4, body.inventory.itemStacks[(ItemIndex)6]);
+            Assert.Single(body.inventory.itemStacks);
+        }
+
+        [Fact]
+        public void StackSizeOfZeroGivesNoBonus()
+        {
+            PlayCompanion(0);
+            Grant(0);
+            Assert.Equal(1, body.inventory.itemStacks[(ItemIndex)6]);
         }
     }
 }
