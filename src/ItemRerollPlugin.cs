@@ -29,7 +29,7 @@ namespace ItemReroll
         }
 
         // ------------------------------------------------------------
-        //  Step 1: replace the pickup object with a random item/equipment
+        //  Replace the pickup object with a random item/equipment
         // ------------------------------------------------------------
         [HarmonyPatch(typeof(GenericPickupController), nameof(GenericPickupController.AttemptGrant))]
         [HarmonyPrefix]
@@ -124,7 +124,7 @@ namespace ItemReroll
         }
 
         // ------------------------------------------------------------
-        //  Step 2 (optional): compat with Thousand Items
+        //  Compat with Thousand Items
         //  Grant the extra copies of its stack size from the rerolled
         //  item pool.
         // ------------------------------------------------------------
